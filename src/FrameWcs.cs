@@ -203,6 +203,14 @@ namespace NgProg
 
             while (!End)
             {
+                // On an overshoot the length of the request is pulled back by the excess. With
+                // start 0 and dim 700, the second request covers 512 to 700, 188 bytes long.
+                if (Addr + AddrTr >= AddrStopped)
+                {
+                    AddrTr -= Addr + AddrTr - AddrStopped;
+                    UltimoBlocco = true;
+                }
+
                 var DatiJavaPc = ReadFlashMemory(Addr, AddrTr);
                 Ricezione.AddRange(DatiJavaPc);
 
@@ -214,16 +222,6 @@ namespace NgProg
                 }
 
                 Addr += AddrTr;
-                // On an overshoot the address and length are both pulled back by the excess. With
-                // start 0 and dim 700, the second request covers 512 to 700, 188 bytes long.
-                if (Addr > AddrStopped)
-                {
-                    int val = Addr - AddrStopped;
-                    Addr = Addr - AddrTr + val;
-                    AddrTr -= val;
-                    UltimoBlocco = true;
-                }
-
                 if (UltimoBlocco)
                 {
                     End = true;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using NgWinClass;
 using System.Windows.Forms;
 using System.Threading;
 using DebugNet;

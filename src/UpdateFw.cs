@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using NgWinClass;
 using System.Text;
 using System.IO;
 using System.Windows.Forms;
