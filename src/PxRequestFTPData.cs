@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace NgProg
 {
     /// <summary>
@@ -39,12 +41,12 @@ namespace NgProg
         /// <returns> True se ci sono i dati, false altrimenti</returns>
         public bool RequestConnectionData()
         {
-            var result = true;
             //lettura dati server ftp
-            FtpServerIP = "ftp://ftp.vendor.example/web/file_download/Firmware Update";
-            FtpUserID = "ftpuser";
-            FtpPassword = "FTP_PASSWORD";
-            
+            FtpServerIP = ConfigurationManager.AppSettings["FtpServerIP"];
+            FtpUserID = ConfigurationManager.AppSettings["FtpUserID"];
+            FtpPassword = ConfigurationManager.AppSettings["FtpPassword"];
+            var result = !string.IsNullOrEmpty(FtpServerIP);
+
             return result;
         }
 

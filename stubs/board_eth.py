@@ -55,7 +55,7 @@ def main():
     with open(path, "rb") as f:
         flash = bytearray(f.read())
     server = socket.create_server((host, 6000))
-    print("listening", flush=True)
+    print("listening", file=sys.stderr, flush=True)
     while True:
         conn, _ = server.accept()
         with conn:

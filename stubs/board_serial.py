@@ -23,7 +23,7 @@ def main():
         os.remove(link)
     os.symlink(os.ttyname(slave), link)
     memory, low, high = bytearray(MEMORY), MEMORY, 0
-    print("ready", flush=True)
+    print("ready", file=sys.stderr, flush=True)
     pending = b""
     while True:
         pending += os.read(master, 4096)

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -22,14 +24,14 @@ namespace NgProg.Tests
             {
                 WorkingDirectory = Root,
                 UseShellExecute = false,
-                RedirectStandardOutput = true,
                 RedirectStandardError = true,
             });
-            // Waits for the line that says the stand-in is ready
+            // Waits for the line that says the stand-in is ready, then drains the rest
             string line;
-            while ((line = _process.StandardOutput.ReadLine()) != null && !line.Contains(ready))
+            while ((line = _process.StandardError.ReadLine()) != null && !line.Contains(ready))
             {
             }
+            _process.StandardError.ReadToEndAsync();
         }
 
         public int Id
@@ -60,6 +62,24 @@ namespace NgProg.Tests
             var data = new byte[length];
             new Random(length).NextBytes(data);
             return data;
+        }
+
+        /// <summary>
+        /// Answers every message box with its Yes or OK button and keeps its caption.
+        /// </summary>
+        public static System.Windows.Forms.Timer AnswerMessageBoxes(List<string> captions)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (var box in Application.OpenForms.Cast<Form>().ToArray().Where(f => f.GetType().Name == "MessageBoxForm"))
+                {
+                    captions.Add(box.Text);
+                    box.Controls.OfType<Button>().First(b => b.Text == "Yes" || b.Text == "OK").PerformClick();
+                }
+            };
+            timer.Start();
+            return timer;
         }
 
         /// <summary>
