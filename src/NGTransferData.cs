@@ -14,7 +14,7 @@ namespace NgProg
         }
 
         /// <summary>
-        /// Kept for the caller's use; no shown code reads it.
+        /// The host-side callbacks of this transfer.
         /// </summary>
         public INGTransferDataProvider Provider { get; set; }
 
