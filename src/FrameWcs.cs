@@ -73,9 +73,8 @@ namespace NgProg
         /// </summary>
         public FrameWcs() : base()
         {
-            // Null when built off a thread with a context; the mContext.Send calls below then
-            // throw.
-            this.mContext = SynchronizationContext.Current;
+            // Built on a thread without a context, the events run on the transferring thread.
+            this.mContext = SynchronizationContext.Current ?? new SynchronizationContext();
             InitializeInternalResource();
         }
 
@@ -379,9 +378,12 @@ namespace NgProg
             var Risposta = new byte[LenDati];
             try
             {
-                // A single Receive can return fewer bytes than asked. The array always has LenDati
-                // bytes, so a short read leaves zeros at its end.
-                Ng35Connect.Receive(Risposta, LenDati, SocketFlags.None);
+                // Receives until LenDati bytes have come; if the board closes first, the array is
+                // cut to what came.
+                int Letti = 0, Ricevuti;
+                while (Letti < LenDati && (Ricevuti = Ng35Connect.Receive(Risposta, Letti, LenDati - Letti, SocketFlags.None)) > 0)
+                    Letti += Ricevuti;
+                Array.Resize(ref Risposta, Letti);
                 return Risposta;
             }
             catch (SocketException x)
@@ -574,8 +576,7 @@ namespace NgProg
 
                 byte[] BuffRx = EthRead(LenData);
 
-                // EthRead always returns an array of the requested length, so this check does not
-                // catch a short Receive.
+                // A connection closed before LenData bytes gives a shorter array.
                 if (BuffRx.Length < LenData)
                     throw new Exception("ERROR READ FLASH");
 

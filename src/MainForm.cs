@@ -145,8 +145,7 @@ namespace NgProg
             _rs232.ErrorTx += (s, e) => provider.ErrorTx(e);
             if (!_rs232.UpLoad(fileName))
                 return false;
-            _rs232.Connect(new object[] { target.TargetType, (int)numCom.Value });
-            if (_rs232.RS232 == null)
+            if (!_rs232.Connect(new object[] { target.TargetType, (int)numCom.Value }))
                 return false;
             _rs232.StartUpLoad();
             return true;

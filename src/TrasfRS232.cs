@@ -25,7 +25,7 @@ namespace NgProg
         public TrasfRS232(MainForm My)
         {
             MyForm = My;
-            mContext = SynchronizationContext.Current;
+            mContext = SynchronizationContext.Current ?? new SynchronizationContext();
             _settings= Settings.Instance;
         }
 
@@ -48,7 +48,7 @@ namespace NgProg
             else
                 OpenComRS232(Com, TypeHw.NG35);
 
-            return true;
+            return RS232 != null;
         }
         public override bool StartUpLoad(Int32 typ)
         {
@@ -81,6 +81,7 @@ namespace NgProg
                 return false;
             }
             MyFile.Clear();
+            CounterBl = 0;
             TextReader txt = File.OpenText(Path);
             while (true)
             {
@@ -124,6 +125,8 @@ namespace NgProg
         {
             Int32 x;
             int Dim = RS232.BytesToRead;
+            if (Dim > BuffRead.Length)
+                BuffRead = new char[Dim];
 
             RS232.Read(BuffRead, 0, Dim);
             for (x = 0; x < Dim; x++)
@@ -211,11 +214,13 @@ namespace NgProg
         {
             Int32 x;
             int Dim = RS232.BytesToRead;
+            if (Dim > BuffRead.Length)
+                BuffRead = new char[Dim];
 
             RS232.Read(BuffRead, 0, Dim);
             for (x = 0; x < Dim; x++)
                 Bread += BuffRead[x].ToString();
-            MyForm.DebugStr += Bread;
+            MyForm.DebugStr += new string(BuffRead, 0, Dim);
             switch (Ciclo)
             {
                 case 1: //Attesa risposta NG del primo salto nel kernel

@@ -43,6 +43,8 @@ namespace NgProg
         private void Download(string filePath, string fileName)
         {
             String path = filePath + "\\" + fileName;
+            FileStream outputStream = null;
+            FtpWebResponse response = null;
             try
             {
                 //The local file must stay inside the destination folder.
@@ -53,7 +55,7 @@ namespace NgProg
                     return;
                 }
                 //Create a Fileinfo object with a file name, create a stream.
-                FileStream outputStream = new FileStream(path, FileMode.Create);
+                outputStream = new FileStream(path, FileMode.Create);
                 //Create an ftp request, this fileinformation portion.
                 FtpWebRequest req = (FtpWebRequest)WebRequest.Create(new Uri(FtpServerIP+"/" + fileName));
                 //Set Request Action
@@ -62,7 +64,7 @@ namespace NgProg
                 req.UseBinary = true;
                 req.Credentials = new NetworkCredential(FtpUserID, FtpPassword);
                 //Create a stream through the response.
-                FtpWebResponse response = (FtpWebResponse)req.GetResponse();
+                response = (FtpWebResponse)req.GetResponse();
                 Stream ftpStream = response.GetResponseStream();
 
                 //Get the size, write the file, close the stream object.
@@ -84,6 +86,13 @@ namespace NgProg
             }
             catch (Exception ex)
             {
+                if (outputStream != null)
+                {
+                    outputStream.Close();
+                    File.Delete(path);
+                }
+                if (response != null)
+                    response.Close();
                 MessageBox.Show(ex.Message);
             }
         }
@@ -121,6 +130,7 @@ namespace NgProg
             int i,j;
             string[] FileNames;
             var sb = new StringBuilder();
+            FtpWebResponse response = null;
             try
             {
                 //Create an ftp request, this fileinformation portion.
@@ -130,7 +140,7 @@ namespace NgProg
                 req.Method = WebRequestMethods.Ftp.ListDirectory;
 
                 //Read the response text, close HTTPWebResponse.
-                var response = (FtpWebResponse) req.GetResponse();
+                response = (FtpWebResponse) req.GetResponse();
                 var responseStream = response.GetResponseStream();
                 var reader = new StreamReader(responseStream);
                 String line = reader.ReadLine();
@@ -147,6 +157,8 @@ namespace NgProg
             }
             catch (Exception ex)
             {
+                if (response != null)
+                    response.Close();
                 MessageBox.Show(ex.Message);
                 FileNames = null;
                 return null;

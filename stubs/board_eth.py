@@ -1,11 +1,12 @@
 #!/usr/bin/env python3
 """Stand-in for an NG board on Ethernet: not the board's firmware, only the
 flash frames that FrameWcs sends, done for real on a flash held in a file.
+A read is answered in two TCP segments, as a board with a small send buffer does.
 
 Usage: board_eth.py HOST FLASHFILE [SIZE]
 Listens on HOST port 6000. FLASHFILE is loaded at start (made of SIZE zero
 bytes, default 0x20000, when missing) and saved after each change."""
-import os, socket, sys
+import os, socket, sys, time
 
 # autostart (100) needs nothing and gets no answer
 OPEN, WRITE, CLOSE, READ = 6, 5, 7, 8
@@ -43,7 +44,10 @@ def serve(conn, path, flash):
         elif head[0] == CLOSE:
             conn.sendall(b"\0")
         elif head[0] == READ:
-            conn.sendall(flash[where:where + length])
+            half = where + length // 2
+            conn.sendall(flash[where:half])
+            time.sleep(0.05)
+            conn.sendall(flash[half:where + length])
 
 
 def main():

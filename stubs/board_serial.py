@@ -7,12 +7,14 @@ Makes a pty and links COMn (a path; Mono opens a port name as a path) to it.
 Answers NG> to the boot request or a carriage return, DownLoad to dl, one '.'
 for each S-record line (S1/S2/S3 data go into a 1 MiB memory, a record outside
 it gets 'Invalid download'), NG> after the end record, UFLASH and LOAD. At GO it
-saves the data it was given, lowest address to highest, to SAVEFILE."""
+saves the data it was given, lowest address to highest, to SAVEFILE.
+The boot request gets a start-up banner of 425 bytes before its NG>."""
 import os, pty, re, sys, tty
 
 MEMORY = 0x100000
 BOOT = b"\x04BOOT\x00"
 PROMPT = b"\r\nNG>"
+BANNER = b"NG kernel ready\r\n" * 25
 
 
 def main():
@@ -29,7 +31,7 @@ def main():
         pending += os.read(master, 4096)
         if BOOT in pending:
             pending = pending.replace(BOOT, b"")
-            os.write(master, PROMPT)
+            os.write(master, BANNER + PROMPT)
         *lines, pending = re.split(rb"\r\n|\r|\n", pending)
         for line in lines:
             line = line.decode()

@@ -89,5 +89,18 @@ namespace NgProg.Tests
                 Assert.False(form._rs232.RS232.IsOpen);
             }
         }
+
+        [Fact]
+        public void MissingPortIsReported()
+        {
+            var captions = new List<string>();
+            using (var form = ComForm(TargetDefs.NG35))
+            using (Stub.AnswerMessageBoxes(captions))
+            {
+                form.numCom.Value = 9;
+                Assert.False(form.UpLoad(Firmware(1, 0, Stub.Random(16)), form));
+            }
+            Assert.Equal(new[] { "Error!!!" }, captions);
+        }
     }
 }
