@@ -114,10 +114,10 @@ namespace NgProg
                 Ciclo = 1;
                 Bread = "";
             }
-            catch (Exception err95)
+            catch (Exception err)
             {
                 RS232 = null;
-                MessageBox.Show("ERROR FOUND\n" + err95.Message, "Error!!!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show("ERROR FOUND\n" + err.Message, "Error!!!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
