@@ -35,15 +35,15 @@ namespace NgProg
         /// <summary>
         /// Command codes are sent as the first header byte, so each must fit in a byte.
         /// </summary>
-        private const int IDREADINT32MEMORY = (2 + 1); // Lettura Integer32 da Memoria
+        private const int IDREADINT32MEMORY = 3; // Lettura Integer32 da Memoria
         private const int IDWRITECHARMEMORY = 16; // Scrittura Char da Memoria
         private const int IDWRITEINTMEMORY = 18;  // Scrittura Integer Memoria
-        private const int IDWRITEMEMORY = (1 + 1); // Scrittura Memoria
-        private const int IDCALLIFS = (3 + 1); // Chiama Piastra Esterna IFS
-        private const int IDWRITEFLASH = (4 + 1); // Java Writes FLASH
-        private const int IDOPENDEVICEFLASH = (5 + 1); // Inizio scrittura Flash
-        private const int IDCLOSEDEVICEFLASH = (6 + 1); // Chiudi la Flash
-        private const int IDREADFLASH = (7 + 1); // Lettura dati in Flash
+        private const int IDWRITEMEMORY = 2; // Scrittura Memoria
+        private const int IDCALLIFS = 4; // Chiama Piastra Esterna IFS
+        private const int IDWRITEFLASH = 5; // Java Writes FLASH
+        private const int IDOPENDEVICEFLASH = 6; // Inizio scrittura Flash
+        private const int IDCLOSEDEVICEFLASH = 7; // Chiudi la Flash
+        private const int IDREADFLASH = 8; // Lettura dati in Flash
         // RISPOSTE
         private const int INTPC296ERRORWRITEFLASH = 2;    // Errora Write Flash
         private const int INTPC296ERROROWERFLOWFLASH = 3; // Overflow End Flash
