@@ -388,7 +388,6 @@ namespace NgProg
             }
             catch (SocketException x)
             {
-                Risposta = null;
                 throw new Exception(x.Message);
             }
         }

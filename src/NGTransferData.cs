@@ -1,5 +1,4 @@
 using System;
-using NgProg;
 
 namespace NgProg
 {

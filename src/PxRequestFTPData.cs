@@ -45,9 +45,7 @@ namespace NgProg
             FtpServerIP = ConfigurationManager.AppSettings["FtpServerIP"];
             FtpUserID = ConfigurationManager.AppSettings["FtpUserID"];
             FtpPassword = ConfigurationManager.AppSettings["FtpPassword"];
-            var result = !string.IsNullOrEmpty(FtpServerIP);
-
-            return result;
+            return !string.IsNullOrEmpty(FtpServerIP);
         }
 
         /// <summary>

@@ -67,8 +67,7 @@ namespace NgProg
                 response = (FtpWebResponse)req.GetResponse();
                 Stream ftpStream = response.GetResponseStream();
 
-                //Get the size, write the file, close the stream object.
-                long cl = response.ContentLength;
+                //Write the file, close the stream object.
                 int bufferSize = 2048;
                 int readCount;
                 byte[] buffer = new byte[bufferSize];
@@ -160,7 +159,6 @@ namespace NgProg
                 if (response != null)
                     response.Close();
                 MessageBox.Show(ex.Message);
-                FileNames = null;
                 return null;
             }
          
