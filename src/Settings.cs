@@ -70,8 +70,7 @@ namespace NgProg
         {
             get
             {
-                var path = _appPath + Path.DirectorySeparatorChar + "Images";
-                return path;
+                return _appPath + Path.DirectorySeparatorChar + "Images";
             }
         }
 

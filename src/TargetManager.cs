@@ -221,8 +221,7 @@ namespace NgProg
                         {
                             // A missing image resource gives null and does not throw; the entry
                             // keeps a null Image.
-                            var res = (Image)TargetResources.ResourceManager.GetObject(img);
-                            tdata.Image = res;
+                            tdata.Image = (Image)TargetResources.ResourceManager.GetObject(img);
                         }
                         catch (Exception x)
                         {
